@@ -1,0 +1,7 @@
+using DotNetty.Transport.Channels;
+
+public class LastRecvProtoInfo
+{
+    public byte robot_type;
+    public byte robot_id;
+}
