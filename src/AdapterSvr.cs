@@ -188,7 +188,7 @@ public class EventLoop
 public class UpdateLoop
 {
     // obj list containing all the server objects
-    private ServiceObjectContainer m_list = new ServiceObjectContainer();
+    private IndexObjectContainer m_list = new IndexObjectContainer();
 
     /// <summary>
     /// Get service object with specific id
@@ -197,7 +197,7 @@ public class UpdateLoop
     /// <returns></returns>
     public ServiceObject GetObject(int objId)
     {
-        return m_list.GetGameObject(objId);
+        return (ServiceObject)m_list.GetGameObject(objId);
     }
 
     /// <summary>
@@ -239,6 +239,68 @@ public class UpdateLoop
                 obj.Update();
             }
         }
+    }
+}
+#endregion
+
+#region ServiceObject
+/// <summary>
+/// An object that a service's UpdateLoop starts once and then updates every pass while it is
+/// enabled and not destroyed.
+/// </summary>
+public class ServiceObject : IIndexData
+{
+    public int InnerID;
+    public bool m_started = false;
+    public bool m_destroyed = false;
+    public bool m_enable = true;
+
+    public int InnerIndex
+    {
+        get { return InnerID; }
+        set { InnerID = value; }
+    }
+
+    public virtual void Start()
+    {
+    }
+
+    public virtual void Update()
+    {
+    }
+}
+
+/// <summary>
+/// A service object of AdapterSvr: its events go through AdapterSvr.
+/// </summary>
+public class AdapterServiceObject : ServiceObject
+{
+    public void PostEvent(int svcid, BaseEvent ev)
+    {
+        AdapterSvr.CurrInstance.PostEvent(svcid, ev);
+    }
+}
+#endregion
+
+#region AdapterSvr
+/// <summary>
+/// Service 0: its thread runs AdapterSvrMgr (translators, sending, link check) and Retransmis.
+/// </summary>
+public class AdapterSvr : BaseService
+{
+    public static AdapterSvr CurrInstance;
+
+    public AdapterSvr()
+    {
+        CurrInstance = this;
+    }
+
+    public override void Init()
+    {
+        base.Init();
+        AdapterSvrMgr.Instance.Init();
+        m_updateLoop.RegisterGameObject(AdapterSvrMgr.Instance);
+        m_updateLoop.RegisterGameObject(Retransmis.Instance);
     }
 }
 #endregion

@@ -202,6 +202,12 @@ public class RobotType
     public const byte ENV_DEVICE_X  = 65;
     public const byte ENV_DEVICE_Y  = 66;
     public const byte ENV_DEVICE_Z  = 67;
+
+    // 机器人ID范围: 红方 [RED_HERO, RED_ROBOT_MAX), 蓝方 [BLUE_HERO, BLUE_ROBOT_MAX)
+    public const byte RED_HERO      = RobotUserID.ROBOT_RED1;
+    public const byte RED_ROBOT_MAX = RobotUserID.ROBOT_REDMAX;
+    public const byte BLUE_HERO     = RobotUserID.ROBOT_BLUE1;
+    public const byte BLUE_ROBOT_MAX = RobotUserID.ROBOT_BLUEMAX;
 }
 
 
@@ -626,4 +632,70 @@ public class RobotUserID
     public const int ROBOT_ENV_DEVICE_NEUTRAL9     = 209;
     public const int ROBOT_ENV_DEVICE_NEUTRAL10     = 210;
 
+}
+
+/// <summary>
+/// Device kinds as UserIDConvertor names them: robots and field devices take RobotType's kinds.
+/// </summary>
+public class DeviceID
+{
+    public const byte INFANTRY_3 = RobotType.INFANTRY;
+    public const byte INFANTRY_4 = RobotType.INFANTRY;
+    public const byte INFANTRY_5 = RobotType.INFANTRY;
+    public const byte HERO = RobotType.HERO;
+    public const byte ENGINEER = RobotType.SAPPER;
+    public const byte SENTRY = RobotType.GUARD;
+    public const byte AIR = RobotType.AIRPLANE;
+    public const byte UAV = RobotType.AIRPLANE;
+    public const byte DART = RobotType.MISSILE_LAUNCHER;
+    public const byte RADAR = RobotType.RADAR;
+    public const byte SMART_CIRCLE_SOUND = RobotType.ENV_DEVICE_X;
+    public const byte SMART_CIRCLE_ALARM = RobotType.ENV_DEVICE_Y;
+    public const byte SMART_CIRCLE_PN = RobotType.ENV_DEVICE_Z;
+
+    public const byte ENV_SUPPLY_RED = RobotType.SUPPLY;
+    public const byte ENV_ISLAND = RobotType.ISLAND;
+    public const byte ENV_MAINBUFF = RobotType.MAIN_BUFF;
+    public const byte ENV_AIRPORT = RobotType.AIRPORT;
+    public const byte ENV_LIFT = RobotType.LIFT;
+    public const byte ENV_FLYCAT = RobotType.FLYCAT;
+    public const byte ENV_MISSILE = RobotType.MISSILESILO;
+    public const byte CLIENT_RED_MONITOR = RobotType.MOTODOOR;
+}
+
+/// <summary>
+/// The number of one device among several of the same kind.
+/// </summary>
+public enum DeviceIDSuffix
+{
+    INDEX_01 = 1,
+    INDEX_02,
+    INDEX_03,
+    INDEX_04,
+    INDEX_05,
+    INDEX_06,
+}
+
+/// <summary>
+/// Robot indexes: red robots 1-11 are 0-10, blue robots 101-111 are 11-21.
+/// </summary>
+public class Index
+{
+    public const int RED_HERO = 0;
+    public const int RED_ROBOT_MAX = 11;
+    public const int BLUE_HERO = 11;
+    public const int BLUE_ROBOT_MAX = 22;
+}
+
+namespace SASCore
+{
+    /// <summary>
+    /// Byte 0 of the mirror header: which robot link a datagram came in on.
+    /// </summary>
+    public enum ChannelType : byte
+    {
+        unknown = 0,
+        robotWifi = 1,
+        robotVideo = 2,
+    }
 }

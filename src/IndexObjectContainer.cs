@@ -72,3 +72,11 @@ public class IndexObjectContainer
         m_curCapacity *= 2;
     }
 }
+
+/// <summary>
+/// An object kept in an IndexObjectContainer: InnerIndex is its slot there.
+/// </summary>
+public interface IIndexData
+{
+    int InnerIndex { get; set; }
+}

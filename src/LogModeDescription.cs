@@ -16,3 +16,10 @@ public class LogModeDescription
         {TxtArray[2],LogMode.Log_AllMode}
     };
 }
+
+public enum LogMode
+{
+    Log_DebugMode,
+    Log_GameMode,
+    Log_AllMode
+}

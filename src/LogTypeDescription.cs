@@ -19,3 +19,12 @@ public class LogTypeDescription
         {TxtArray[4],LogType.Log_Other}
     };
 }
+
+public enum LogType
+{
+    Log_Robot,
+    Log_Env,
+    Log_Client,
+    Log_GameProc,
+    Log_Other
+}

@@ -475,6 +475,7 @@ public class S0S1CtoSTcpHandler : MyChannelHandlerAdapter
             var recvEvent = S1ProtoDecoder.Decode(m_buffer);
             if (recvEvent != null)
             {
+                recvEvent.from_server = true;
                 if (recvEvent.s1cbody == null)
                 {
                     break;
@@ -552,6 +553,7 @@ public class S0S1RtoSTcpHandler : MyChannelHandlerAdapter
             var recvEvent = S1ProtoDecoder.Decode(m_buffer);
             if (recvEvent != null)
             {
+                recvEvent.from_server = true;
                 if (recvEvent.s1cbody == null)
                 {
                     break;
@@ -620,6 +622,7 @@ public class S1S1CtoSTcpHandler : MyChannelHandlerAdapter
             var recvEvent = S1ProtoDecoder.Decode(m_buffer);
             if (recvEvent != null)
             {
+                recvEvent.from_server = true;
                 if (recvEvent.s1cbody == null)
                 {
                     break;

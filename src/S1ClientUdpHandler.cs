@@ -56,7 +56,7 @@ public class S1ClientUdpHandler : MyChannelHandlerAdapter
                     user.Init(packet.Sender.GetHashCode());
 
                     // 发送事件
-                    AdapterSvr.CurrInstance.PostEvent((int)E_ToAdapterSvr_Event.AddTranslator, evnt);
+                    AdapterSvr.CurrInstance.PostEvent(-1, evnt);
 
                 }));
 
@@ -65,7 +65,7 @@ public class S1ClientUdpHandler : MyChannelHandlerAdapter
         }
 
         // 再把包发给服务器
-        var evnt2 = MyChannelHandlerAdapter.S1ProtoDecoder.Decode(packet.Content);
+        var evnt2 = S1ProtoDecoder.Decode(packet.Content);
         if (evnt2 != null)
         {
             if (evnt2.s1cbody == null)

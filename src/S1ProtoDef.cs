@@ -199,3 +199,108 @@ public  class  S1ProtoHeader : S1ProtoBase
 		return 12;		
 	}
 } 
+
+/// <summary>
+/// Messages the adapter only passes on, with no members of its own.
+/// </summary>
+public class S1ProtoReLoginReq : S1ProtoBase { }
+public class S1ProtoReLoginAck : S1ProtoBase { }
+public class S1ProtoReLoginRoomNotify : S1ProtoBase { }
+public class S1ProtoLogoutReq : S1ProtoBase { }
+public class S1ProtoLogoutAck : S1ProtoBase { }
+public class S1ProtoLogoutNotify : S1ProtoBase { }
+public class S1ProtoHeartBeatReq : S1ProtoBase { }
+public class S1ProtoHeartBeatAck : S1ProtoBase { }
+public class S1ProtoPushFeedback : S1ProtoBase { }
+public class S1ProtoPushFeedbackAck : S1ProtoBase { }
+public class S1ProtoSetMetaKey : S1ProtoBase { }
+public class S1ProtoSetMetaKeyAck : S1ProtoBase { }
+public class S1ProtoEnterRoomReq : S1ProtoBase { }
+public class S1ProtoEnterRoomAck : S1ProtoBase { }
+public class S1ProtoEnterRoomNotify : S1ProtoBase { }
+public class S1ProtoRoomInfosNotify : S1ProtoBase { }
+public class S1ProtoRoomStateNotify : S1ProtoBase { }
+public class S1ProtoRoomPauseNotify : S1ProtoBase { }
+public class S1ProtoLeaveRoomReq : S1ProtoBase { }
+public class S1ProtoLeaveRoomAck : S1ProtoBase { }
+public class S1ProtoLeaveRoomNotify : S1ProtoBase { }
+public class S1ProtoSetTeamReq : S1ProtoBase { }
+public class S1ProtoSetTeamAck : S1ProtoBase { }
+public class S1ProtoSetTeamNotify : S1ProtoBase { }
+public class S1ProtoSetTidReq : S1ProtoBase { }
+public class S1ProtoSetTidAck : S1ProtoBase { }
+public class S1ProtoSetTidNotify : S1ProtoBase { }
+public class S1ProtoSetReadyReq : S1ProtoBase { }
+public class S1ProtoSetReadyAck : S1ProtoBase { }
+public class S1ProtoSetReadyNotify : S1ProtoBase { }
+public class S1ProtoSetTokenReq : S1ProtoBase { }
+public class S1ProtoSetTokenAck : S1ProtoBase { }
+public class S1ProtoSetSvrInfoReq : S1ProtoBase { }
+public class S1ProtoSetSvrInfoAck : S1ProtoBase { }
+public class S1ProtoSetWifiInfoNotify : S1ProtoBase { }
+public class S1ProtoSetLockSeatNotify : S1ProtoBase { }
+public class S1ProtoSetCurrMatchNotify : S1ProtoBase { }
+public class S1ProtoSetTeamPlayerNumNotify : S1ProtoBase { }
+public class S1ProtoGMCommandReq : S1ProtoBase { }
+public class S1ProtoGMCommandAck : S1ProtoBase { }
+public class S1ProtoPlayerCommand_UserInput_Notify : S1ProtoBase { }
+public class S1ProtoPlayerCommand_Disconnect_Notify : S1ProtoBase { }
+public class S1ProtoClientSyncReq : S1ProtoBase { }
+public class S1ProtoClientSyncNotify : S1ProtoBase { }
+public class S1ProtoTeamInfoNotify : S1ProtoBase { }
+public class S1ProtoTeamLogoNotify : S1ProtoBase { }
+public class S1ProtoTeamCampNotify : S1ProtoBase { }
+public class S1ProtoSvrStateReq : S1ProtoBase { }
+public class S1ProtoSvrStateAck : S1ProtoBase { }
+public class S1ProtoUserStateReq : S1ProtoBase { }
+public class S1ProtoUserStateAck : S1ProtoBase { }
+public class S1ProtoRobotNetworkStatusReq : S1ProtoBase { }
+public class S1ProtoRobotNetworkStatusAck : S1ProtoBase { }
+public class S1ProtoRobotSNCodesReq : S1ProtoBase { }
+public class S1ProtoRobotSNCodesAck : S1ProtoBase { }
+public class S1ProtoClientNetworkInfoNotify : S1ProtoBase { }
+public class S1ProtoRobotStudentSerialPortInfos : S1ProtoBase { }
+public class S1ProtoNetworkInfoNotify : S1ProtoBase { }
+public class S1ProtoTechnicalPauseInfoNotify : S1ProtoBase { }
+public class S1ProtoMarkDetectResult : S1ProtoBase { }
+public class S1ProtoMarkDetectResultAck : S1ProtoBase { }
+public class S1ProtoClientExceptionInfo : S1ProtoBase { }
+public class S1ProtoRobotHMSPushData : S1ProtoBase { }
+
+public class S1ProtoLoginReq : S1ProtoBase
+{
+	public string account;
+}
+
+public class S1ProtoLoginAck : S1ProtoBase
+{
+	public e_LoginAck_ResultType resultID;
+}
+
+/// <summary>
+/// One S0 frame between adapter and server: its S0ProtoDef id, then its body bytes (the rest of
+/// the S1 body).
+/// </summary>
+public class S1ClientTransferRobotProto : S1ProtoBase
+{
+	public ushort protoid;
+	public byte[] data = new byte[0];
+
+	public override void Pack(ByteBuffer buffer)
+	{
+		buffer.WriteUShort(this.protoid);
+		buffer.WriteBytes(this.data);
+	}
+
+	public override S1ProtoBase UnPack(S1ProtoHeader header, ByteBuffer buffer)
+	{
+		this.protoid = buffer.ReadUShort();
+		this.data = buffer.ReadBytes((int)header.dataLen - 2);
+		return this;
+	}
+
+	public override int GetSize()
+	{
+		return 2 + this.data.Length;
+	}
+}

@@ -225,3 +225,47 @@ public class ServiceManager
         }
     }
 }
+
+namespace AdapterSvrS0
+{
+    /// <summary>
+    /// Console output for operators: one line per call, coloured by level and tagged with the
+    /// LogTypeDescription text of its type. The file log goes through Logger.
+    /// </summary>
+    public static class Shell
+    {
+        static object m_lock = new object();
+
+        public static void LogError_Debug(LogType type, int id, string format, params object[] args)
+        {
+            WriteLine(ConsoleColor.Red, type, id, format, args);
+        }
+
+        public static void LogWarning_Debug(LogType type, int id, string format, params object[] args)
+        {
+            WriteLine(ConsoleColor.Yellow, type, id, format, args);
+        }
+
+        public static void LogInfo_Debug(LogType type, int id, string format, params object[] args)
+        {
+            WriteLine(ConsoleColor.Gray, type, id, format, args);
+        }
+
+        public static void LogSuc_Debug(LogType type, int id, string format, params object[] args)
+        {
+            WriteLine(ConsoleColor.Green, type, id, format, args);
+        }
+
+        static void WriteLine(ConsoleColor color, LogType type, int id, string format, object[] args)
+        {
+            // Without args the text is printed as is, so braces in it need no escaping.
+            string text = (args == null || args.Length == 0) ? format : string.Format(format, args);
+            lock (m_lock)
+            {
+                Console.ForegroundColor = color;
+                Console.WriteLine("[{0}][{1}] {2}", LogTypeDescription.TxtArray[(int)type], id, text);
+                Console.ResetColor();
+            }
+        }
+    }
+}

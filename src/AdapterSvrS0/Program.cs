@@ -49,6 +49,7 @@ namespace AdapterSvrS0
             }
 
             // Code page 936 lets the Chinese console messages print correctly.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Console.OutputEncoding = System.Text.Encoding.GetEncoding(936);
             // Relative paths then resolve against the executable's folder rather than the launch
             // folder.
