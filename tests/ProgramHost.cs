@@ -118,6 +118,11 @@ public sealed class ProgramHost : IDisposable
             Adapter.Kill();
             Adapter.WaitForExit();
         }
+        if (AppDir != null)
+        {
+            Directory.Delete(AppDir, true);
+            AppDir = null;
+        }
     }
 
     public void Dispose()
