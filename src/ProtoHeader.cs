@@ -53,22 +53,14 @@ public struct ProtoDeviceInfo
 }
 
 /// <summary>
-/// V1 robot frame header (18 bytes): 0x5A, then a UInt16 with datalen in its low 12 bits and the
-/// version (1) in its high 4 bits, then crc8 over bytes 0-2. A CRC16 trails the body.
+/// The start of both robot frame headers: 0x5A, then a UInt16 with datalen in its low 12 bits
+/// and the version (V3: 0, V1: 1) in its high 4 bits. A CRC16 trails the body.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
-public class ProtoV1Header
+public class ProtoRobotHeader
 {
     public byte flag;
     public UInt16 len_ver;
-    public byte crc8;
-    public byte pack_type;
-    public byte ack_type;
-    public UInt16 seqnum;
-    public ProtoRobotInfo robot;
-    public ProtoDeviceInfo sender;
-    public ProtoDeviceInfo receiver;
-    public UInt16 protoid;
 
     public UInt16 datalen
     {
@@ -84,32 +76,33 @@ public class ProtoV1Header
 }
 
 /// <summary>
-/// V3 robot frame header (14 bytes): 0x5A, the datalen/version UInt16 (version 0), then crc8 as
-/// the last byte, over all the bytes before it. A CRC16 trails the body.
+/// V1 robot frame header (18 bytes): crc8 over bytes 0-2 follows the datalen/version UInt16.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
-public class ProtoV3Header
+public class ProtoV1Header : ProtoRobotHeader
 {
-    public byte flag;
-    public UInt16 len_ver;
+    public byte crc8;
+    public byte pack_type;
+    public byte ack_type;
+    public UInt16 seqnum;
+    public ProtoRobotInfo robot;
+    public ProtoDeviceInfo sender;
+    public ProtoDeviceInfo receiver;
+    public UInt16 protoid;
+}
+
+/// <summary>
+/// V3 robot frame header (14 bytes): crc8 is the last byte, over all the bytes before it.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+public class ProtoV3Header : ProtoRobotHeader
+{
     public UInt16 seqnum;
     public ProtoRobotInfo robot;
     public ProtoRobotInfo sender;
     public ProtoRobotInfo receiver;
     public UInt16 protoid;
     public byte crc8;
-
-    public UInt16 datalen
-    {
-        get { return ProtoManager.GetBitValueFromUInt16(len_ver, 0, 12); }
-        set { ProtoManager.SetBitValueFromUInt16(ref len_ver, value, 0, 12); }
-    }
-
-    public UInt16 version
-    {
-        get { return ProtoManager.GetBitValueFromUInt16(len_ver, 12, 4); }
-        set { ProtoManager.SetBitValueFromUInt16(ref len_ver, value, 12, 4); }
-    }
 }
 
 /// <summary>
