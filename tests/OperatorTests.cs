@@ -20,8 +20,7 @@ public class OperatorTests : IDisposable
 
     private void Login(UdpClient robot, uint identifier, byte robotId)
     {
-        Wire.Send(robot, Wire.V1(Wire.LoginCmd, Wire.Id(identifier), 1, robotId), 62101);
-        Assert.NotNull(Wire.Receive(m_port60000));
+        Wire.Login(robot, m_port60000, identifier, robotId);
     }
 
     [Fact]

@@ -228,6 +228,17 @@ public static class Wire
         return frame.Concat(BitConverter.GetBytes(CRCCheck.GetCRC16(frame, 0, frame.Length))).ToArray();
     }
 
+    /// <summary>
+    /// Logs robot (type 1, robotId) in on the wifi link; returns the echoed login from port 60000.
+    /// </summary>
+    public static byte[] Login(UdpClient robot, UdpClient port60000, uint identifier, byte robotId, ushort seq = 1)
+    {
+        Send(robot, V1(LoginCmd, Id(identifier), seq, robotId), 62101);
+        var echo = Receive(port60000);
+        Assert.NotNull(echo);
+        return echo;
+    }
+
     public static byte[] Id(uint robotIdentifier) => BitConverter.GetBytes(robotIdentifier);
 
     public static byte[] S1(ushort protoId, byte[] body)

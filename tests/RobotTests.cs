@@ -19,15 +19,9 @@ public class RobotTests : IDisposable
         m_port60000.Dispose();
     }
 
-    /// <summary>
-    /// Logs robot (type 1, id) in on the wifi link and returns the echoed login from port 60000.
-    /// </summary>
-    private byte[] Login(UdpClient robot, uint identifier, byte robotId, ushort seq = 1, byte ackType = 0)
+    private byte[] Login(UdpClient robot, uint identifier, byte robotId, ushort seq = 1)
     {
-        Wire.Send(robot, Wire.V1(Wire.LoginCmd, Wire.Id(identifier), seq, robotId, ackType: ackType), 62101);
-        var echo = Wire.Receive(m_port60000);
-        Assert.NotNull(echo);
-        return echo;
+        return Wire.Login(robot, m_port60000, identifier, robotId, seq);
     }
 
     [Fact]
