@@ -24,12 +24,14 @@ public static class S0ProtoRobotDecoder
         if (s0RHeader.flag != ProtoFlag.DEF_FIXED_FRAME_HEADER)
         {
             Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[Error] DecodeV1 header.flag != 0x5A "));
+            input.SkipBytes(1);
             return null;
         }
 
         if (s0RHeader.crc8 != CRCCheck.GetCRC8(input.Array, input.ArrayOffset + oldIndex, 3))
         {
             Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[Error] DecodeV1 CRC8 Error"));
+            if (s0RHeader.version != 0) input.SkipBytes(1); // 跳过坏字节以重新对齐；版本0的帧留给DecodeV3
             return null;
         }
 
@@ -46,6 +48,7 @@ public static class S0ProtoRobotDecoder
         if (crc != CRCCheck.GetCRC16(input.Array, input.ArrayOffset + oldIndex, nProtoHeaderLength + s0RHeader.datalen))
         {
             Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[Error] DecodeV1 CRC16 Error"));
+            if (s0RHeader.version != 0) input.SkipBytes(1); // 跳过坏字节以重新对齐；版本0的帧留给DecodeV3
             return null;
         }
         input.SkipBytes(nProtoHeaderLength + s0RHeader.datalen + 2);
@@ -107,12 +110,14 @@ public static class S0ProtoRobotDecoder
         if (s0RHeader.flag != ProtoFlag.DEF_FIXED_FRAME_HEADER)
         {
             Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[Error] DecodeV3 header.flag != 0x5A "));
+            input.SkipBytes(1);
             return null;
         }
 
         if (s0RHeader.crc8 != CRCCheck.GetCRC8(input.Array, input.ArrayOffset + oldIndex, nProtoHeaderLength - 1))
         {		
 		    Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[Error] DecodeV3 CRC8 Error"));
+            if (s0RHeader.version != 1) input.SkipBytes(1); // 跳过坏字节以重新对齐；版本1的帧留给DecodeV1
             return null;
         }
 
@@ -129,6 +134,7 @@ public static class S0ProtoRobotDecoder
         if (crc != CRCCheck.GetCRC16(input.Array, input.ArrayOffset + oldIndex, nProtoHeaderLength + s0RHeader.datalen))
         {
             Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[Error] DecodeV3 CRC16 Error"));
+            if (s0RHeader.version != 1) input.SkipBytes(1); // 跳过坏字节以重新对齐；版本1的帧留给DecodeV1
             return null;
         }
 

@@ -25,9 +25,11 @@ public class S0RobotTcpHandler : MyChannelHandlerAdapter
     {
         m_buffer.WriteBytes((IByteBuffer)message);
         ToAdapterSvr_RecvProtoEvent recvProtoEvent = null;
+        int readerIndex;
 
         do
         {
+            readerIndex = m_buffer.ReaderIndex;
             recvProtoEvent = S0ProtoRobotDecoder.DecodeV1(m_buffer);
             if(recvProtoEvent == null)
             {
@@ -68,8 +70,8 @@ public class S0RobotTcpHandler : MyChannelHandlerAdapter
 
                 AdapterSvrMgr.Instance.SendRecvProtoEvent(recvProtoEvent.uid, recvProtoEvent);
             }
-        } while (recvProtoEvent != null);
-
+        } while (recvProtoEvent != null || m_buffer.ReaderIndex != readerIndex); // a dropped frame or skipped byte: read on
+        m_buffer.DiscardReadBytes();
 
         ReferenceCountUtil.Release(message);
     }

@@ -316,7 +316,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
                 IPEndPoint endPointObj = (IPEndPoint)endPoint;
                 string ipv4Address = endPointObj.Address.MapToIPv4().ToString();
                 String portstr = endPointObj.Port.ToString();
-                tmpUID = (ipv4Address + portstr).GetHashCode();
+                tmpUID = (ipv4Address + ":" + portstr).GetHashCode();
             }
         }
         return tmpUID;
@@ -368,6 +368,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
                     {
                         IChannel tmpchan = task.Result;
                         Logger.LogInfo($"[S0Robot {mChannelType} Handler Error] Translator TCP新连接任务结束,存在已创建TCP，不使用此新连接 LocalIp:{tmpchan.LocalAddress}");
+                        tmpchan.CloseAsync();
                         return;
                     }
 

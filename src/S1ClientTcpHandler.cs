@@ -16,6 +16,8 @@ public class S1ClientTcpHandler : MyChannelHandlerAdapter
     public override void ChannelRead(IChannelHandlerContext context, object message)
     {
         m_buffer.WriteBytes((IByteBuffer)message);
+        // The bytes now stand in m_buffer: the message is released before decoding, which may throw.
+        ReferenceCountUtil.Release(message);
 
         ToAdapterSvr_RecvProtoEvent evnt = null;
         do
@@ -44,8 +46,6 @@ public class S1ClientTcpHandler : MyChannelHandlerAdapter
             AdapterSvrMgr.Instance.SendRecvProtoEvent(evnt.uid, evnt);
             
         } while (evnt != null ) ;
-
-        ReferenceCountUtil.Release(message);
     }
 
     public override void ChannelInactive(IChannelHandlerContext context)

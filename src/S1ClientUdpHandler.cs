@@ -40,6 +40,7 @@ public class S1ClientUdpHandler : MyChannelHandlerAdapter
                     if (AdapterSvrMgr.Instance.ContainsKey_S1ClientUDP(packet.Sender))
                     {
                         Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[S1Client Udp Handler Error] EndPoint 已经建立tcp连接，无需重复建立"));
+                        channel_server.CloseAsync();
                         return;
                     }
                     

@@ -19,7 +19,7 @@ public static class S1ProtoDecoder
         S1ProtoHeader s1CHeader = new S1ProtoHeader();
         s1CHeader.UnPack(null, new ByteBuffer(input.Array));
 
-        int nTotalReadableLength = nProtoHeaderLength + (int)s1CHeader.dataLen;
+        long nTotalReadableLength = nProtoHeaderLength + (long)s1CHeader.dataLen;
         if (input.ReadableBytes < nTotalReadableLength)
         {
             return null;

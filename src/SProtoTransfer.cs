@@ -137,6 +137,8 @@ public class S0ClientTcpHandler : MyChannelHandlerAdapter
     public override void ChannelRead(IChannelHandlerContext context, object message)
     {
         m_buffer.WriteBytes((IByteBuffer)message);
+        //--Release Msg 回归引用计数器：字节已复制到 m_buffer，解码抛出异常时也不会泄漏
+        ReferenceCountUtil.Release(message);
 
         //--循环解析缓冲区中的完整数据包
         ToAdapterSvr_RecvProtoEvent ev;
@@ -166,10 +168,6 @@ public class S0ClientTcpHandler : MyChannelHandlerAdapter
                 AdapterSvrMgr.Instance.SendRecvProtoEvent(ev.uid, ev);
             }
         } while (ev != null);
-
-        //--Release Msg 回归引用计数器
-        ReferenceCountUtil.Release(message);
-
     }
     #endregion
 
@@ -249,6 +247,7 @@ public class S0ClientUdpHandler : MyChannelHandlerAdapter
                     {
                         Shell.LogError_Debug(LogType.Log_Other, 0, String.Format("[S0Client Udp Handler Error] EndPoint 已经建立tcp连接，无需重复建立"));
 
+                        channel_server.CloseAsync();
                         return;
                     }
 

@@ -64,6 +64,20 @@ public class RobotTests : IDisposable
     }
 
     [Fact]
+    public void ABurstFromANewRobotKeepsOneServerLink()
+    {
+        using var robot = Wire.Udp();
+        for (ushort seq = 1; seq <= 5; seq++)
+        {
+            Wire.Send(robot, Wire.V1(Wire.LoginCmd, Wire.Id(7003), seq), 62101);
+        }
+
+        Assert.True(m_host.WaitForStatus("S0Robot[1]"));
+        Thread.Sleep(500);
+        Assert.Equal(1, m_host.PelsaCount("open") - m_host.PelsaCount("close"));
+    }
+
+    [Fact]
     public void AcksAndRetransmission()
     {
         using var robot = Wire.Udp();
@@ -131,6 +145,14 @@ public class RobotTests : IDisposable
         Assert.True(Wire.ValidV1(echo));
         Assert.Equal(Wire.LoginCmd, BitConverter.ToUInt16(echo, 16));
         Assert.Equal(Wire.Id(9006), Wire.Body(echo));
+
+        // Stray bytes and a frame of no known id, in one write with a heartbeat: the stream resyncs
+        // and reads on to the heartbeat.
+        var heartbeat = Wire.V1(Wire.HeartBeatCmd, Wire.Id(9006), 3, robotId: 6);
+        stream.Write(new byte[] { 0x00, 0x5A }.Concat(Wire.V1(0x7777, new byte[2], 2, robotId: 6)).Concat(heartbeat).ToArray());
+        stream.ReadExactly(echo);
+        Assert.Equal(Wire.HeartBeatCmd, BitConverter.ToUInt16(echo, 16));
+
         Assert.Equal(1, m_host.PelsaCount("body=01002E230000"));
         Assert.True(m_host.WaitForStatus("S0Robot[1]"));
 
