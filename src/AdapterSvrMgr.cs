@@ -324,8 +324,12 @@ public class AdapterSvrMgr : AdapterServiceObject
             {
                 return null;
             }
-            // byte.Parse throws on a non-numeric id or one above 255.
-            byte s0id = byte.Parse(ss[1]);
+            // A non-numeric id or one above 255 names no translator.
+            byte s0id;
+            if (!byte.TryParse(ss[1], out s0id))
+            {
+                return null;
+            }
             // Only the first translator with that s0 id is affected, and ConcurrentDictionary
             // gives no fixed order.
             var translate = getTranslator_From_S0Id(s0id);

@@ -44,12 +44,15 @@ public class StartTests
     public void UnhandledExceptionLandsInTheLog()
     {
         m_host.Start();
-        // byte.Parse of the id throws on the service thread, which nothing catches.
-        File.WriteAllText(Path.Combine(m_host.AppDir, "command.txt"), "close_one x\n");
+        m_host.Adapter.Kill();
+        m_host.Adapter.WaitForExit();
+        // Without the robot type table, RobotLoginConfig.LoadConfig throws at start, which nothing catches.
+        File.Delete(Path.Combine(m_host.AppDir, "Config", "GateStandardRobotType.csv"));
+        m_host.Adapter = ProgramHost.Launch(Path.Combine(m_host.AppDir, "AdapterSvrS0"), "show:1", m_host.ConsoleLines, Encoding.GetEncoding(936));
 
         Assert.True(m_host.Adapter.WaitForExit(5000));
         string log = m_host.Log;
-        Assert.Contains("[CrashReport] Unhandled exception: System.FormatException", log);
-        Assert.Contains("at AdapterSvrMgr.DoCommands", log);
+        Assert.Contains("[CrashReport] Unhandled exception: System.IO.FileNotFoundException", log);
+        Assert.Contains("at RobotLoginConfig.LoadConfig", log);
     }
 }

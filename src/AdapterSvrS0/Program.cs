@@ -15,6 +15,8 @@ namespace AdapterSvrS0
         // A delegate type to be used as the handler routine
         // for SetConsoleCtrlHandler.
         private delegate bool ConsoleCtrlDelegate(int dwCtrlType);
+        // Kernel32 keeps only a pointer to the handler: this field keeps the delegate from being collected.
+        private static ConsoleCtrlDelegate s_ctrlHandler = new ConsoleCtrlDelegate(HandlerRoutine);
         // The control message sent to the handler routine
         // when the console is closed.
         private const int CTRL_CLOSE_EVENT = 2;
@@ -35,14 +37,14 @@ namespace AdapterSvrS0
             {
                 for (int i = 0; i < args.Length; i++)
                 {
-                    // Arguments take the form "show:N", with N defaulting to 0. int.Parse throws
-                    // when N is not a number.
+                    // Arguments take the form "show:N", with N defaulting to 0, also when N is not
+                    // a number.
                     string[] tmpList = args[i].Split(new char[1] { ':' });
                     if (tmpList.Length == 2)
                     {
                         if (tmpList[0] == "show")
                         {
-                            s_showWindow = int.Parse(tmpList[1]);
+                            int.TryParse(tmpList[1], out s_showWindow);
                         }
                     }
                 }
@@ -55,7 +57,7 @@ namespace AdapterSvrS0
             // folder.
             Environment.CurrentDirectory = AppContext.BaseDirectory;
 
-            SetConsoleCtrlHandler(new ConsoleCtrlDelegate(HandlerRoutine), true);
+            SetConsoleCtrlHandler(s_ctrlHandler, true);
             DisableEditConsole();
 
             //更改进程模式为实时模式
