@@ -99,6 +99,9 @@ public static class UserIDConvertor
         if (_userid <= 0 || _userid >= UserID.GROUPID)
             return 0;
 
+        if (m_arr[_userid] == null)
+            return 0;
+
         return m_arr[_userid].id;
     }
 

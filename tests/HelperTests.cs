@@ -27,6 +27,8 @@ public class HelperTests
         Assert.Equal(UserID.ENV_MAINBUFF2, UserIDConvertor.GetRobotUserID(DeviceID.ENV_MAINBUFF, 2));
         Assert.Equal(UserID.ENV_BLUEMOTODOOR, UserIDConvertor.GetRobotUserID(DeviceID.CLIENT_RED_MONITOR, 2));
         Assert.Equal(7, UserIDConvertor.GetRobotUserID(DeviceID.SENTRY, 7));
+        Assert.Equal(3, UserIDConvertor.GetRobotID(3));
+        Assert.Equal(0, UserIDConvertor.GetRobotID(UserID.CLIENT1));
 
         foreach (int robot in Enumerable.Range(1, 11).Concat(Enumerable.Range(101, 11)))
         {
@@ -46,6 +48,27 @@ public class HelperTests
         }
         Assert.Equal(((byte)0, (byte)0), AdapterSvrMgr.Instance.getRobotInfo_By_ClientID(48));
         Assert.Equal(0, AdapterSvrMgr.Instance.getClientID_By_RobotID(3, 6));
+    }
+
+    [Fact]
+    public void EachHpChangeCauseHasItsOwnDescription()
+    {
+        Assert.Equal("服务器杀死", HpChangeType.HpChangeDescription[HpChangeType.SERVER_KILL]);
+        Assert.Equal("飞镖", HpChangeType.HpChangeDescription[HpChangeType.HIT_MISSILE]);
+        Assert.Equal(HpChangeType.RECOVER_PERFORMANCE + 1, HpChangeType.HpChangeDescription.Length);
+    }
+
+    [Fact]
+    public void S1DecoderWaitsForABodyLongerThanItsBuffer()
+    {
+        // An S1 header whose dataLen (byte 4) is 0xFFFFFFFF, then 4 bytes.
+        var frame = new byte[16];
+        BitConverter.GetBytes(9000).CopyTo(frame, 0);
+        BitConverter.GetBytes(uint.MaxValue).CopyTo(frame, 4);
+        var input = DotNetty.Buffers.Unpooled.WrappedBuffer(frame);
+
+        Assert.Null(S1ProtoDecoder.Decode(input));
+        Assert.Equal(16, input.ReadableBytes);
     }
 
     [Fact]
