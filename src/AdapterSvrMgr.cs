@@ -216,7 +216,7 @@ public class AdapterSvrMgr : AdapterServiceObject
             {
                 // Translators that are not TranslatorVistor throw here and are skipped by the
                 // catch for this pass.
-                var translate = (TranslatorVistor)(object)item;
+                var translate = (TranslatorVistor)item;
 
                 long curr_time = Common.GetCurrTimeStamp(1);
                 // Aggregate throws on an empty dictionary, so a translator with no recorded
@@ -548,7 +548,7 @@ public class AdapterSvrMgr : AdapterServiceObject
         {
             byte[] s0rbodybuffer = ProtoManager.StructToBytes(ev.s0rbody);
 
-            DecoderSelecType pt = (DecoderSelecType)ev.s0rptype;
+            DecoderSelecType pt = ev.s0rptype;
 
             if (pt == DecoderSelecType.V1_Decoder)
             {

@@ -44,7 +44,7 @@ public class ProtoManager
             }
 
             // type byte[] 只是作为一个平台特定的标记
-            if ((Type)structObj.GetType() == typeof(Byte[]))
+            if (structObj.GetType() == typeof(Byte[]))
             {
                 // A byte array is returned as the same reference, not copied, so the caller shares
                 // it.
@@ -136,12 +136,12 @@ public class ProtoManager
     public static byte GetBitValue(byte srcValue, byte bitIndex, byte bitLen)
     {
         byte a = 1;
-        for (int i = 0; i < ((int)bitLen - 1); i++)
+        for (int i = 0; i < bitLen - 1; i++)
         {
             a = (byte)((a << 1) + 1);
         }
 
-        return (byte)((srcValue >> (int)bitIndex) & a);
+        return (byte)((srcValue >> bitIndex) & a);
     }
 
     /// <summary>
@@ -151,28 +151,28 @@ public class ProtoManager
     public static void SetBitValue(ref byte srcValue, byte setValue, byte bitIndex, byte bitLen)
     {
         byte a = 1;
-        for (int i = 0; i < (int)bitLen - 1; i++)
+        for (int i = 0; i < bitLen - 1; i++)
         {
             a = (byte)((a << 1) + 1);
         }
 
-        a = (byte)~(a << (int)bitIndex);
-        srcValue = (byte)((srcValue & a) | (setValue << (int)bitIndex));
+        a = (byte)~(a << bitIndex);
+        srcValue = (byte)((srcValue & a) | (setValue << bitIndex));
     }
 
     public static UInt16 GetBitValueFromUInt16(UInt16 srcValue, byte bitIndex, byte bitLen)
     {
         // Throws when the field would extend past bit 15.
-        if ((int)bitIndex + (int)bitLen > sizeof(UInt16) * 8)
+        if (bitIndex + bitLen > sizeof(UInt16) * 8)
         {
             throw new Exception("GetBitValueFromUInt16: Error");
         }
 
         UInt16 a = srcValue;
-        int remainBit = 16 - ((int)bitIndex + (int)bitLen);
+        int remainBit = 16 - (bitIndex + bitLen);
         // Because "+" binds tighter than ">>", the right shift is by remainBit + bitIndex. For
         // example, 0xABCD with index 4 and length 8 gives remainBit 4, then 0xBCD0 >> 8 = 0xBC.
-        return Convert.ToUInt16((a << remainBit & 0xFFFF) >> remainBit + (int)bitIndex);
+        return Convert.ToUInt16((a << remainBit & 0xFFFF) >> remainBit + bitIndex);
     }
 
     public static void SetBitValueFromUInt16(ref UInt16 srcValue, UInt16 setValue, byte bitIndex, byte bitLen)
@@ -180,36 +180,36 @@ public class ProtoManager
         // Unlike the getter, this has no range check, so the caller keeps bitIndex + bitLen within
         // 16.
         UInt16 a = 1;
-        for (int i = 0; i < (int)bitLen - 1; i++)
+        for (int i = 0; i < bitLen - 1; i++)
         {
             a = (UInt16)((a << 1) + 1);
         }
 
-        a = (UInt16)~((int)a << (int)bitIndex);
-        srcValue = (UInt16)((int)(srcValue & a) | (int)(setValue << (int)bitIndex));
+        a = (UInt16)~(a << bitIndex);
+        srcValue = (UInt16)((srcValue & a) | (setValue << bitIndex));
     }
 
     public static UInt32 GetBitValueFromUInt32(UInt32 srcValue, byte bitIndex, byte bitLen)
     {
-        if ((int)bitIndex + (int)bitLen > sizeof(UInt32) * 8)
+        if (bitIndex + bitLen > sizeof(UInt32) * 8)
         {
             throw new Exception("GetBitValueFromUInt32: Error");
         }
 
         UInt32 a = srcValue;
-        int remainBit = 32 - ((int)bitIndex + (int)bitLen);
-        return Convert.ToUInt32((a << remainBit & uint.MaxValue) >> remainBit + (int)bitIndex);
+        int remainBit = 32 - (bitIndex + bitLen);
+        return Convert.ToUInt32((a << remainBit & uint.MaxValue) >> remainBit + bitIndex);
     }
 
     public static void SetBitValueFromUInt32(ref UInt32 srcValue, UInt32 setValue, byte bitIndex, byte bitLen)
     {
         UInt32 a = 1;
-        for (int i = 0; i < (int)bitLen - 1; i++)
+        for (int i = 0; i < bitLen - 1; i++)
         {
             a = (a << 1) + 1;
         }
 
-        a = ~(a << (int)bitIndex);
-        srcValue = (UInt32)((int)(srcValue & a) | (int)(setValue << (int)bitIndex));
+        a = ~(a << bitIndex);
+        srcValue = (srcValue & a) | (setValue << bitIndex);
     }
 }

@@ -70,7 +70,7 @@ public static class S0ProtoRobotDecoder
         }
         else if (s0RHeader.pack_type == ProtoPackType.PROTO_TYPE_STRUCT)
         {
-            Type t = S0ProtoDef.GetType((int)s0RHeader.protoid);
+            Type t = S0ProtoDef.GetType(s0RHeader.protoid);
             if (t == null)
             {
                 return null;
@@ -147,7 +147,7 @@ public static class S0ProtoRobotDecoder
             return null;
         }
 
-        Type t = S0ProtoDef.GetType((int)s0RHeader.protoid);
+        Type t = S0ProtoDef.GetType(s0RHeader.protoid);
         if (t == null)
         {
             Shell.LogError_Debug(LogType.Log_Other, 0, string.Format("[Error] DecodeV3 找不到 protoid {0} 对应的 body", s0RHeader.protoid));

@@ -51,7 +51,7 @@ public class S0RobotTcpHandler : MyChannelHandlerAdapter
 
                 recvProtoEvent.uid = channel.GetHashCode();
 
-                if ((DecoderSelecType)recvProtoEvent.s0rptype == DecoderSelecType.V1_Decoder)
+                if (recvProtoEvent.s0rptype == DecoderSelecType.V1_Decoder)
                 {
                     LastRecvProtoInfo userProtoInfo = new LastRecvProtoInfo();
                     ProtoV1Header s0hrea = recvProtoEvent.s0rheader as ProtoV1Header;
@@ -59,7 +59,7 @@ public class S0RobotTcpHandler : MyChannelHandlerAdapter
                     userProtoInfo.robot_id = s0hrea.robot.id;
                     AdapterSvrMgr.Instance.AddToLastRecvList(recvProtoEvent.uid, userProtoInfo);                    
                 }
-                else if ((DecoderSelecType)recvProtoEvent.s0rptype == DecoderSelecType.V3_Decoder)
+                else if (recvProtoEvent.s0rptype == DecoderSelecType.V3_Decoder)
                 {
                     LastRecvProtoInfo userProtoInfo = new LastRecvProtoInfo();
                     ProtoV3Header s0hrea = recvProtoEvent.s0rheader as ProtoV3Header;

@@ -152,7 +152,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
 
             recvEvent.uid = uid_client;
             recvEvent.channel_type = mChannelType;
-            if ((DecoderSelecType)recvEvent.s0rptype == DecoderSelecType.V1_Decoder)
+            if (recvEvent.s0rptype == DecoderSelecType.V1_Decoder)
             {
                 LastRecvProtoInfo info = new LastRecvProtoInfo();
                 ProtoV1Header v1Header = recvEvent.s0rheader as ProtoV1Header;
@@ -161,7 +161,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
 
                 AdapterSvrMgr.Instance.AddToLastRecvList(recvEvent.uid, info);
             }
-            else if ((DecoderSelecType)recvEvent.s0rptype == DecoderSelecType.V3_Decoder)
+            else if (recvEvent.s0rptype == DecoderSelecType.V3_Decoder)
             {
                 LastRecvProtoInfo info = new LastRecvProtoInfo();
                 ProtoV3Header v3Header = recvEvent.s0rheader as ProtoV3Header;
@@ -180,7 +180,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
 
 
 
-            if ((DecoderSelecType)recvEvent.s0rptype == DecoderSelecType.V1_Decoder)
+            if (recvEvent.s0rptype == DecoderSelecType.V1_Decoder)
             {
                 ProtoV1Header v1Header = recvEvent.s0rheader as ProtoV1Header;
                 if (v1Header.pack_type == 1)// 解除中断重传事件

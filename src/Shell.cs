@@ -139,7 +139,7 @@ public abstract class BaseService
             long lastendtimestamp = Common.GetCurrTimeStamp(1);
             // The timestamp difference is scaled by 0.001. For example, a difference of 16 gives a
             // deltaTime of 0.016.
-            deltaTime = (float)(lastendtimestamp - currentTimeStamp) * 0.001f;
+            deltaTime = (lastendtimestamp - currentTimeStamp) * 0.001f;
         }
     }
 
@@ -150,7 +150,7 @@ public abstract class BaseService
 }
 public class ServiceID
 {
-    public const int AdapterSvr = (int)0;
+    public const int AdapterSvr = 0;
 }
 public class ServiceManager
 {
