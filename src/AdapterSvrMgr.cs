@@ -399,7 +399,7 @@ public class AdapterSvrMgr : AdapterServiceObject
             // 无论外面传什么，V1协议强制更正发送者发送者ID
             ProtoV1Header v1_header = new ProtoV1Header();
 
-            v1_header.flag = 0x5a;
+            v1_header.flag = ProtoFlag.DEF_FIXED_FRAME_HEADER;
             v1_header.version = 1;
             v1_header.ack_type = ack_type;
             v1_header.robot.id = lastInfo.robot_id;
@@ -428,7 +428,7 @@ public class AdapterSvrMgr : AdapterServiceObject
         else if (pt == DecoderSelecType.V3_Decoder)
         {
             ProtoV3Header v3_header = new ProtoV3Header();
-            v3_header.flag = 0x5a;
+            v3_header.flag = ProtoFlag.DEF_FIXED_FRAME_HEADER;
             v3_header.robot.id = lastInfo.robot_id;
             v3_header.robot.type = lastInfo.robot_type;
             v3_header.seqnum = ProtoSeqNumManager.Instance.GetSeqNum(lastInfo.robot_id);
@@ -1465,31 +1465,31 @@ public class AdapterSvrMgr : AdapterServiceObject
         }
         if (robotid == 1 || robotid == 101)
         {
-            robottype = 0x02;
+            robottype = RobotType.HERO;
         }
         else if (robotid == 2 || robotid == 102)
         {
-            robottype = 0x03;
+            robottype = RobotType.SAPPER;
         }
         else if (robotid == 3 || robotid == 103)
         {
-            robottype = 0x01;
+            robottype = RobotType.INFANTRY;
         }
         else if (robotid == 4 || robotid == 104)
         {
-            robottype = 0x01;
+            robottype = RobotType.INFANTRY;
         }
         else if (robotid == 5 || robotid == 105)
         {
-            robottype = 0x01;    // 就是现在的标准步兵
+            robottype = RobotType.INFANTRY;    // 就是现在的标准步兵
         }
         else if (robotid == 6 || robotid == 106)
         {
-            robottype = 0x05;    // 暂时就是现在的英雄
+            robottype = RobotType.AIRPLANE;    // 暂时就是现在的英雄
         }
         else if (robotid == 7 || robotid == 107)
         {
-            robottype = 0x04;    // 暂时就是现在的哨兵
+            robottype = RobotType.GUARD;    // 暂时就是现在的哨兵
         }
         return (robotid, robottype);
     }
@@ -1519,7 +1519,7 @@ public class AdapterSvrMgr : AdapterServiceObject
     /// </summary>
     public bool IsSupportRedundantLink(byte robottype)
     {
-        if (robottype == 0x02 || robottype == 0x03 || robottype == 0x01 || robottype == 0x05 || robottype == 0x04)
+        if (robottype == RobotType.HERO || robottype == RobotType.SAPPER || robottype == RobotType.INFANTRY || robottype == RobotType.AIRPLANE || robottype == RobotType.GUARD)
         {
             return true;
         }

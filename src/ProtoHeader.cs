@@ -21,7 +21,6 @@ public class ProtoPackType
 public enum SendProtoType
 {
     SENDPROTOTYPE_S0CLIENT = 0,
-    esp_To_Client = SENDPROTOTYPE_S0CLIENT,
     SENDPROTOTYPE_S1SERVER = 1,
 }
 

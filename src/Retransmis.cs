@@ -102,10 +102,10 @@ public class Retransmis : AdapterServiceObject
         int bodyBufLen = bodyBuf.Length;
 
         ProtoV1Header header = new ProtoV1Header();
-        header.flag = 0x5A;
+        header.flag = ProtoFlag.DEF_FIXED_FRAME_HEADER;
         header.datalen = (ushort)bodyBufLen;
         header.version = 0x01;
-        header.pack_type = 0x01;
+        header.pack_type = ProtoPackType.PROTO_TYPE_FAST;
         header.ack_type = 0x00;
         header.seqnum = recvHeader.seqnum;
         header.protoid = recvHeader.protoid;
@@ -150,7 +150,7 @@ public class Retransmis : AdapterServiceObject
         // send event
         ToAdapterSvr_SendProtoEvent sendEvent = new ToAdapterSvr_SendProtoEvent();
         sendEvent.uid = ev.recvEv.uid;
-        sendEvent.st = SendProtoType.esp_To_Client;
+        sendEvent.st = SendProtoType.SENDPROTOTYPE_S0CLIENT;
         sendEvent.s0rheader = ackHeader;
         sendEvent.s0rbody = ackBodyBuf;
         sendEvent.s0rptype = DecoderSelecType.V1_Decoder;

@@ -47,7 +47,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
         {
             var readableIndex = packet.Content.ReaderIndex;
             var readByte = packet.Content.GetByte(readableIndex);
-            if (readByte == 0x5A)
+            if (readByte == ProtoFlag.DEF_FIXED_FRAME_HEADER)
             {
                 IsFindHead = true;
                 break;
@@ -183,7 +183,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
             if (recvEvent.s0rptype == DecoderSelecType.V1_Decoder)
             {
                 ProtoV1Header v1Header = recvEvent.s0rheader as ProtoV1Header;
-                if (v1Header.pack_type == 1)// 解除中断重传事件
+                if (v1Header.pack_type == ProtoPackType.PROTO_TYPE_FAST)// 解除中断重传事件
                 {
                     ToAdapterSvr_StopRetransmitEvent eventst = new ToAdapterSvr_StopRetransmitEvent(recvEvent);
                     AdapterSvr.CurrInstance.PostEvent(-1, eventst);
@@ -331,7 +331,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
             //添加预热通道
             AdapterSvrMgr.Instance.AddToWarmList(uid);
             //等待与RMServer连接的Task
-            var address = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 54998);
+            var address = new IPEndPoint(IPAddress.Parse(AdapterSvrMgr.SERVER_IP), AdapterSvrMgr.S1_TCP_PORT_SERVER);
             var bootstrap = new Bootstrap();
             bootstrap
                 .Group(MyChannelHandlerAdapter.smNettyGroup)

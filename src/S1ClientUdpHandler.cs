@@ -29,7 +29,7 @@ public class S1ClientUdpHandler : MyChannelHandlerAdapter
             AdapterSvrMgr.Instance.AddToWarmList(packet.Sender.GetHashCode());
 
             // 建立连接到服务器
-            var ipEndPoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 54998);
+            var ipEndPoint = new IPEndPoint(IPAddress.Parse(AdapterSvrMgr.SERVER_IP), AdapterSvrMgr.S1_TCP_PORT_SERVER);
             var bootstrap = new Bootstrap();
             bootstrap.Group(MyChannelHandlerAdapter.smNettyGroup)
                 .Channel<TcpSocketChannel>()

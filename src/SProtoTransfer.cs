@@ -231,7 +231,7 @@ public class S0ClientUdpHandler : MyChannelHandlerAdapter
             AdapterSvrMgr.Instance.AddToWarmList(packet.Sender.GetHashCode());
 
             //--然后调用转换器去连接本地 focus 服务的 Tcp
-            IPEndPoint focus = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 54998);
+            IPEndPoint focus = new IPEndPoint(IPAddress.Parse(AdapterSvrMgr.SERVER_IP), AdapterSvrMgr.S1_TCP_PORT_SERVER);
             Bootstrap bootstrap = new Bootstrap();
             bootstrap
                 .Group(smNettyGroup)

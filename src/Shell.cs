@@ -102,7 +102,7 @@ public abstract class BaseService
     public void PostProto(BaseEvent ev)
     {
         // Protocol events always go to service 0, which is AdapterSvr.
-        PostEvent(0, ev);
+        PostEvent(ServiceID.AdapterSvr, ev);
     }
 
     public virtual void WorkProc()

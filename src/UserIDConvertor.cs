@@ -51,8 +51,8 @@ public static class UserIDConvertor
         m_arr[UserID.ENV_REDMOTODOOR] = new UserDef(UserID.ENV_REDMOTODOOR, DeviceID.CLIENT_RED_MONITOR, (byte)DeviceIDSuffix.INDEX_01);
         m_arr[UserID.ENV_BLUEMOTODOOR] = new UserDef(UserID.ENV_BLUEMOTODOOR, DeviceID.CLIENT_RED_MONITOR, (byte)DeviceIDSuffix.INDEX_02);
 
-        m_arr[UserID.RedSupplyScreen] = new UserDef(UserID.RedSupplyScreen, 41, (byte)DeviceIDSuffix.INDEX_01);
-        m_arr[UserID.BlueSupplyScreen] = new UserDef(UserID.BlueSupplyScreen, 41, (byte)DeviceIDSuffix.INDEX_02);
+        m_arr[UserID.RedSupplyScreen] = new UserDef(UserID.RedSupplyScreen, RobotType.SUPPLYSCREEN, (byte)DeviceIDSuffix.INDEX_01);
+        m_arr[UserID.BlueSupplyScreen] = new UserDef(UserID.BlueSupplyScreen, RobotType.SUPPLYSCREEN, (byte)DeviceIDSuffix.INDEX_02);
 
         for (int i = 12; i <= 17; ++i)
         {
@@ -79,7 +79,7 @@ public static class UserIDConvertor
     {
         if (_userid >= UserID.ROBOTS_ALL && _userid <= UserID.RMAR_ALL)
         {
-            _type = 255;
+            _type = RobotType.ROBOT_TYPE_ALL;
             _id = 255;
             return;
         }
