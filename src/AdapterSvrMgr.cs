@@ -233,9 +233,9 @@ public class AdapterSvrMgr : AdapterServiceObject
                 //30s
                 if (diff_vistor > 30000L && diff_server > 30000L)
                 {
-                    var eTAdd = new ToAdapterSvr_DelTranslatorEvent();
-                    eTAdd.uid = translate.m_data.m_uid;
-                    PostEvent(-1, eTAdd);
+                    var eTDel = new ToAdapterSvr_DelTranslatorEvent();
+                    eTDel.uid = translate.m_data.m_uid;
+                    PostEvent(-1, eTDel);
                 }
                 else if (diff_vistor < 3000L && diff_server > 40000L && s0id > 0)
                 {
@@ -282,17 +282,17 @@ public class AdapterSvrMgr : AdapterServiceObject
     {
         // Slots: 0 S0 robot, 1 S0 client, 2 S1 client, 3 any other translator type.
         int[] cnt_types = new int[4] { 0, 0, 0, 0 };
-        foreach (var tale in m_translators.Values)
+        foreach (var translator in m_translators.Values)
         {
-            if (tale is S0RobotTranslator)
+            if (translator is S0RobotTranslator)
             {
                 cnt_types[0] += 1;
             }
-            else if (tale is S0ClientTranslator)
+            else if (translator is S0ClientTranslator)
             {
                 cnt_types[1] += 1;
             }
-            else if (tale is S1ClientTranslator)
+            else if (translator is S1ClientTranslator)
             {
                 cnt_types[2] += 1;
             }
@@ -344,9 +344,9 @@ public class AdapterSvrMgr : AdapterServiceObject
                 var translate = GetTranslatorFromCmd(cmds[i]);
                 if (translate != null)
                 {
-                    var eTAdd = new ToAdapterSvr_DelTranslatorEvent();
-                    eTAdd.uid = translate.m_data.m_uid;
-                    PostEvent(-1, eTAdd);
+                    var eTDel = new ToAdapterSvr_DelTranslatorEvent();
+                    eTDel.uid = translate.m_data.m_uid;
+                    PostEvent(-1, eTDel);
                 }
             }
             else if(cmds[i].Contains("dump_one"))
@@ -559,11 +559,11 @@ public class AdapterSvrMgr : AdapterServiceObject
                 // 65535 bytes.
                 pch_header.datalen = (UInt16)s0rbodybuffer.Length;
 
-                byte[] tmp_header_bypes = ProtoManager.StructToBytes(pch_header);
+                byte[] tmp_header_bytes = ProtoManager.StructToBytes(pch_header);
 
                 // The CRC8 is computed from a serialization made while crc8 still holds whatever
                 // value it had, here the 0x00 set in __SendS0RobotProto.
-                pch_header.crc8 = CRCCheck.GetCRC8(tmp_header_bypes, 0, 3);
+                pch_header.crc8 = CRCCheck.GetCRC8(tmp_header_bytes, 0, 3);
 
                 // Only V1 frames that ask for an ack are kept for retransmission, keyed by robot
                 // id, sequence number and command id. V3 frames are never saved.
@@ -576,17 +576,17 @@ public class AdapterSvrMgr : AdapterServiceObject
             {
                 ProtoV3Header pch_header = ev.s0rheader as ProtoV3Header;
                 pch_header.datalen = (UInt16)s0rbodybuffer.Length;
-                byte[] tmp_header_bypes = ProtoManager.StructToBytes(pch_header);
+                byte[] tmp_header_bytes = ProtoManager.StructToBytes(pch_header);
 
                 int pch_header_len = System.Runtime.InteropServices.Marshal.SizeOf(typeof(ProtoV3Header));
                 // The V3 CRC8 covers the marshalled header length minus one byte. Example: a
                 // 12-byte header is checked over its first 11 bytes.
-                pch_header.crc8 = CRCCheck.GetCRC8(tmp_header_bypes, 0, pch_header_len - 1);
+                pch_header.crc8 = CRCCheck.GetCRC8(tmp_header_bytes, 0, pch_header_len - 1);
             }
 
             // The header is serialized again here because pch_header above is the same object as
             // ev.s0rheader, so this copy carries the datalen and crc8 just set. Using
-            // tmp_header_bypes instead would send a stale crc8.
+            // tmp_header_bytes instead would send a stale crc8.
             byte[] rs0cheaderbuffer = ProtoManager.StructToBytes(ev.s0rheader);
 
             int all_data_length = rs0cheaderbuffer.Length + s0rbodybuffer.Length;
@@ -685,8 +685,8 @@ public class AdapterSvrMgr : AdapterServiceObject
                 {
                     // This indexer relies on the constructor having added every name in
                     // s0_pch_names. A missing key throws KeyNotFoundException.
-                    var _channelam = m_S0RobotUDP_ServerChannels[name];
-                    if (_channelam == null)
+                    var _server_channel = m_S0RobotUDP_ServerChannels[name];
+                    if (_server_channel == null)
                     {
                         continue;
                     }
@@ -706,7 +706,7 @@ public class AdapterSvrMgr : AdapterServiceObject
                     var response = Unpooled.Buffer();
                     response.WriteBytes(s0rbuffer);
                     DatagramPacket packet = new DatagramPacket(response, _reset_endpoint);
-                    _channelam.WriteAndFlushAsync(packet);
+                    _server_channel.WriteAndFlushAsync(packet);
 
                     // When the config flag is set, a second copy also goes to the robot's original
                     // source endpoint, which needs its own buffer.
@@ -715,7 +715,7 @@ public class AdapterSvrMgr : AdapterServiceObject
                         var response_origin = Unpooled.Buffer();
                         response_origin.WriteBytes(s0rbuffer);
                         DatagramPacket packetOrigin = new DatagramPacket(response_origin, _channel_endpoint);
-                        _channelam.WriteAndFlushAsync(packetOrigin);
+                        _server_channel.WriteAndFlushAsync(packetOrigin);
                     }
                 }
             }

@@ -84,9 +84,9 @@ public class Retransmis : AdapterServiceObject
     private void OnStopRetransmit(ToAdapterSvr_StopRetransmitEvent ev)
     {
         ProtoV1Header header = ev.recvEv.s0rheader as ProtoV1Header;
-        ushort robID = Convert.ToUInt16(ev.recvEv.s0rbody);
+        ushort ackedSeq = Convert.ToUInt16(ev.recvEv.s0rbody);
 
-        InnerRemoveAt(robID, header.robot.id);
+        InnerRemoveAt(ackedSeq, header.robot.id);
     }
 
     #endregion
@@ -192,14 +192,14 @@ public class Retransmis : AdapterServiceObject
             float timeElapsed = (float)(System.DateTime.Now - item.curStamp).TotalSeconds;
 
             //--查看是否存在自定义下发超时时间
-            float ovetimelimit = m_overtimeLimit;
+            float overtimeLimit = m_overtimeLimit;
             int cmdid = item.protoId;
             if (m_proto_custom_overtime_limit.ContainsKey(cmdid))
             {
-                ovetimelimit = m_proto_custom_overtime_limit[cmdid];
+                overtimeLimit = m_proto_custom_overtime_limit[cmdid];
             }
             //-- 判定超时（默认 1 秒 ）
-            if (timeElapsed >= ovetimelimit)
+            if (timeElapsed >= overtimeLimit)
             {
                 //--仅仅用来标识，当前是重传
                 item.sendProtoEvent.isRetransmitEvent = true;
@@ -207,7 +207,7 @@ public class Retransmis : AdapterServiceObject
                 // update stamp and accumulated count
                 item.retryCount += 1;
                 item.curStamp = System.DateTime.Now;
-                Logger.LogDebug(System.String.Format("[Retransmit] Custom Parameters Retransmit Info CMDID:{0} ResendCount:{1} OverTimeLimit:{2} curtimestamp:{3}", cmdid, item.retryCount, ovetimelimit, Common.GetCurrTimeStamp(1)));
+                Logger.LogDebug(System.String.Format("[Retransmit] Custom Parameters Retransmit Info CMDID:{0} ResendCount:{1} OverTimeLimit:{2} curtimestamp:{3}", cmdid, item.retryCount, overtimeLimit, Common.GetCurrTimeStamp(1)));
             }
         }
 

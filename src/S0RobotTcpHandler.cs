@@ -54,17 +54,17 @@ public class S0RobotTcpHandler : MyChannelHandlerAdapter
                 if (recvProtoEvent.s0rptype == DecoderSelecType.V1_Decoder)
                 {
                     LastRecvProtoInfo userProtoInfo = new LastRecvProtoInfo();
-                    ProtoV1Header s0hrea = recvProtoEvent.s0rheader as ProtoV1Header;
-                    userProtoInfo.robot_type = s0hrea.robot.type;
-                    userProtoInfo.robot_id = s0hrea.robot.id;
+                    ProtoV1Header s0header = recvProtoEvent.s0rheader as ProtoV1Header;
+                    userProtoInfo.robot_type = s0header.robot.type;
+                    userProtoInfo.robot_id = s0header.robot.id;
                     AdapterSvrMgr.Instance.AddToLastRecvList(recvProtoEvent.uid, userProtoInfo);                    
                 }
                 else if (recvProtoEvent.s0rptype == DecoderSelecType.V3_Decoder)
                 {
                     LastRecvProtoInfo userProtoInfo = new LastRecvProtoInfo();
-                    ProtoV3Header s0hrea = recvProtoEvent.s0rheader as ProtoV3Header;
-                    userProtoInfo.robot_type = s0hrea.robot.type;
-                    userProtoInfo.robot_id = s0hrea.robot.id;
+                    ProtoV3Header s0header = recvProtoEvent.s0rheader as ProtoV3Header;
+                    userProtoInfo.robot_type = s0header.robot.type;
+                    userProtoInfo.robot_id = s0header.robot.id;
                     AdapterSvrMgr.Instance.AddToLastRecvList(recvProtoEvent.uid, userProtoInfo);
                 }
 

@@ -82,9 +82,9 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
         }
         //4 RecvProto Event
         ToAdapterSvr_RecvProtoEvent recvEvent = null;
-        UInt16 tmpipoint = packet.Content.GetUnsignedShortLE(packet.Content.ReaderIndex + 1);
+        UInt16 lenVer = packet.Content.GetUnsignedShortLE(packet.Content.ReaderIndex + 1);
         UInt16 seq = BitConverter.ToUInt16(packet.Content.Array, 2);
-        var version = ProtoManager.GetBitValueFromUInt16(tmpipoint, 12, 4);
+        var version = ProtoManager.GetBitValueFromUInt16(lenVer, 12, 4);
         if (version == 0x0)
         {
             recvEvent = S0ProtoRobotDecoder.DecodeV3(packet.Content);
@@ -138,13 +138,13 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
 
             if (AdapterSvrMgr.Instance.IsSupportRedundantLink(s0_type) && translator != null && translator.m_data != null)
             {
-                var boundRobotInforId = translator.m_data.m_s0_id;
-                var boundRoottype = translator.m_data.m_s0_type;
-                if (boundRobotInforId != 0 && boundRoottype != 0)
+                var boundRobotId = translator.m_data.m_s0_id;
+                var boundRobotType = translator.m_data.m_s0_type;
+                if (boundRobotId != 0 && boundRobotType != 0)
                 {
-                    if (!(s0_id == boundRobotInforId && s0_type == boundRoottype))
+                    if (!(s0_id == boundRobotId && s0_type == boundRobotType))
                     {
-                        ReleaseData(message, $"[S0Robot {mChannelType} Handler Error] 收到了串图传的包 当前：{boundRobotInforId} {boundRoottype} 串图传：{s0_id} {s0_type}");
+                        ReleaseData(message, $"[S0Robot {mChannelType} Handler Error] 收到了串图传的包 当前：{boundRobotId} {boundRobotType} 串图传：{s0_id} {s0_type}");
                         return;
                     }
                 }
@@ -385,13 +385,13 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
                         addChannel(packet.Sender, newchan);
                         ToAdapterSvr_AddTranslatorEvent eventAddTranslatorEvent = new ToAdapterSvr_AddTranslatorEvent();
                         
-                        S0RobotTranslator userr = new S0RobotTranslator();  //管理用户映射，接收用户包，并将解码后的包放入 SendRecvProtoEvent 队列
-                        eventAddTranslatorEvent.user = userr;
-                        userr.m_data.SetVistorChannel(mChannelType, packet.Sender);
-                        userr.m_data.SetServerChannel("tcp", newchan);
-                        userr.m_data.m_s0_id = robotId;
-                        userr.m_data.m_s0_type = robotType;
-                        userr.Init(uid);
+                        S0RobotTranslator newTranslator = new S0RobotTranslator();  //管理用户映射，接收用户包，并将解码后的包放入 SendRecvProtoEvent 队列
+                        eventAddTranslatorEvent.user = newTranslator;
+                        newTranslator.m_data.SetVistorChannel(mChannelType, packet.Sender);
+                        newTranslator.m_data.SetServerChannel("tcp", newchan);
+                        newTranslator.m_data.m_s0_id = robotId;
+                        newTranslator.m_data.m_s0_type = robotType;
+                        newTranslator.Init(uid);
                         AdapterSvr.CurrInstance.PostEvent(-1, eventAddTranslatorEvent);
                         var tmpstr = $"[S0Robot][{mChannelType}] 与RMServer的TCP连接成功 robotType:{robotType} robotid:{robotId} uid:{uid} channelLocalIp:{newchan.LocalAddress} remoteIp:{newchan.RemoteAddress}";
                         Logger.LogInfo(tmpstr);
@@ -407,10 +407,10 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
         else
         {
             translator.m_data.SetVistorChannel(mChannelType, packet.Sender);
-            var tmp = (packet.Sender as IPEndPoint);
-            string tmpp = tmp.Address.MapToIPv4().ToString();
-            string tmpport = tmp.Port.ToString();
-            string add_client = $"<---------------- new channel bind to uid:{uid} IP:{tmpp} Port:{tmpport} ----------------> [{mChannelType}]";
+            var sender = packet.Sender as IPEndPoint;
+            string ip = sender.Address.MapToIPv4().ToString();
+            string port = sender.Port.ToString();
+            string add_client = $"<---------------- new channel bind to uid:{uid} IP:{ip} Port:{port} ----------------> [{mChannelType}]";
             AdapterSvrS0.Shell.LogSuc_Debug(LogType.Log_Other, 0, add_client);
             Logger.LogInfo(add_client);
         }

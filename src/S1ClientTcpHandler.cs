@@ -63,12 +63,12 @@ public class S1ClientTcpHandler : MyChannelHandlerAdapter
         if (AdapterSvrMgr.Instance.ContainsKey_S1ClientTCP(channel) == true)
         {
             channel_dst = AdapterSvrMgr.Instance.GetVal_S1ClientTCP(channel);
-            var cou = AdapterSvrMgr.Instance.Remove_S1ClientTCP(channel);
+            var count = AdapterSvrMgr.Instance.Remove_S1ClientTCP(channel);
 
             if (channel != null) channel.CloseAsync();
             if(channel_dst != null) channel_dst.CloseAsync();
 
-            Common._Trace(string.Format("- S1 Client TcpTcp Count {0} (A)", cou));
+            Common._Trace(string.Format("- S1 Client TcpTcp Count {0} (A)", count));
         }
 
         base.ChannelInactive(context);

@@ -44,8 +44,8 @@ public class S1ClientUdpHandler : MyChannelHandlerAdapter
                         return;
                     }
                     
-                    var cou = AdapterSvrMgr.Instance.Add_S1ClientUDP(packet.Sender, channel_server, false);
-                    Common._Trace(string.Format("\r\n+ S1 Client UdpTcp Count {0}", cou));
+                    var count = AdapterSvrMgr.Instance.Add_S1ClientUDP(packet.Sender, channel_server, false);
+                    Common._Trace(string.Format("\r\n+ S1 Client UdpTcp Count {0}", count));
 
                     channel_server.Pipeline.AddLast(new S1S1CtoSTcpHandler());
 

@@ -36,7 +36,7 @@ public static class S0ProtoClientDecoder
         //--首字节不是包头标识，由于tcp粘包的原因导致的，我们自己做一个断包处理
         if (input.Array[0] != 0xF1)
         {
-            ReloacateHeader(ref input);
+            RelocateHeader(ref input);
         }
 
         //--重新判断剩余的数据长度超过了头部的长度
@@ -95,7 +95,7 @@ public static class S0ProtoClientDecoder
         return ev;
     }
 
-    static void ReloacateHeader(ref IByteBuffer input)
+    static void RelocateHeader(ref IByteBuffer input)
     {
         int datalen = input.ReadableBytes;
         int i = 1;
@@ -108,10 +108,10 @@ public static class S0ProtoClientDecoder
         }
 
         //--经过迭代后把剩下的数据再次归档
-        var dy2 = new byte[input.WriterIndex - i];
-        Array.Copy(input.Array, i, dy2, 0, input.WriterIndex - i);
+        var re_archive_bytes = new byte[input.WriterIndex - i];
+        Array.Copy(input.Array, i, re_archive_bytes, 0, input.WriterIndex - i);
         input.Clear();
-        input.WriteBytes(dy2);
+        input.WriteBytes(re_archive_bytes);
     }
 }
 #endregion

@@ -118,7 +118,7 @@ public abstract class BaseService
 
     public virtual void RunUpdateLoop()
     {
-        Random tmpRang = new Random();
+        Random tmpRandom = new Random();
         while (true)
         {
             long currentTimeStamp = Common.GetCurrTimeStamp(1);
@@ -130,7 +130,7 @@ public abstract class BaseService
                 {
                     // An empty queue sleeps 1 ms only on about one pass in 1000, so the thread
                     // mostly spins.
-                    if (tmpRang.Next(1000) == 0)
+                    if (tmpRandom.Next(1000) == 0)
                         Thread.Sleep(1);
                     break;
                 }

@@ -32,7 +32,7 @@ namespace AdapterSvrS0
             // Touching the static field runs the single-instance check before anything else.
             SingleProcess s = SingleProcess.singleProcess;
 
-            int s_showWindow = 0;
+            int showWindow = 0;
             if (args.Length > 0)
             {
                 for (int i = 0; i < args.Length; i++)
@@ -44,7 +44,7 @@ namespace AdapterSvrS0
                     {
                         if (tmpList[0] == "show")
                         {
-                            int.TryParse(tmpList[1], out s_showWindow);
+                            int.TryParse(tmpList[1], out showWindow);
                         }
                     }
                 }
@@ -64,7 +64,7 @@ namespace AdapterSvrS0
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.RealTime;
 
             //设置窗口展示模式
-            Common.ShowWindow(Common.GetConsoleWindow(), s_showWindow);
+            Common.ShowWindow(Common.GetConsoleWindow(), showWindow);
 
             CrashReportManager.InitCrashReport();
 
