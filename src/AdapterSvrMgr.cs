@@ -332,8 +332,7 @@ public class AdapterSvrMgr : AdapterServiceObject
             }
             // Only the first translator with that s0 id is affected, and ConcurrentDictionary
             // gives no fixed order.
-            var translate = getTranslator_From_S0Id(s0id);
-            return translate;
+            return getTranslator_From_S0Id(s0id);
         }
 
         for (int i = 0; i < cmds.Length; i++)
@@ -373,13 +372,12 @@ public class AdapterSvrMgr : AdapterServiceObject
         pch_header.receiver_id = 0;
         pch_header.sender_id = 0;
         pch_header.protoid = (ushort)protoID;
-        object pch_body = proto;
 
         ToAdapterSvr_SendProtoEvent eventData = new ToAdapterSvr_SendProtoEvent();
         eventData.uid = u.m_data.m_uid;
         eventData.st = st;
         eventData.s0cheader = pch_header;
-        eventData.s0cbody = pch_body;
+        eventData.s0cbody = proto;
 
         AdapterSvr.CurrInstance.PostEvent(-1, eventData);
     }
@@ -415,13 +413,12 @@ public class AdapterSvrMgr : AdapterServiceObject
             // frame is built.
             v1_header.crc8 = 0x00;
             v1_header.protoid = (ushort)RobotProtoIDConvertor.GetRobotCmdID(protoID);
-            object v1_body = proto;
 
             var eventData = new ToAdapterSvr_SendProtoEvent();
             eventData.uid = u.m_data.m_uid;
             eventData.st = st;
             eventData.s0rheader = v1_header;
-            eventData.s0rbody = v1_body;
+            eventData.s0rbody = proto;
             eventData.s0rptype = DecoderSelecType.V1_Decoder;
             AdapterSvr.CurrInstance.PostEvent(-1, eventData);
         }
@@ -438,13 +435,12 @@ public class AdapterSvrMgr : AdapterServiceObject
             v3_header.sender.id = 0x00;
             v3_header.crc8 = 0x00;
             v3_header.protoid = (ushort)RobotProtoIDConvertor.GetRobotCmdID(protoID);
-            object v3_body = proto;
 
             var eventData = new ToAdapterSvr_SendProtoEvent();
             eventData.uid = u.m_data.m_uid;
             eventData.st = st;
             eventData.s0rheader = v3_header;
-            eventData.s0rbody = v3_body;
+            eventData.s0rbody = proto;
             eventData.s0rptype = DecoderSelecType.V3_Decoder;
             AdapterSvr.CurrInstance.PostEvent(-1, eventData);
         }
@@ -1202,32 +1198,30 @@ public class AdapterSvrMgr : AdapterServiceObject
     /// </summary>
     public void Disconnect_S0ClientTCP(IChannel key)
     {
-        IChannel key_ = key;
-        IChannel val_ = GetVal_S0ClientTCP(key_);
-        if (key_ != null)
+        IChannel val_ = GetVal_S0ClientTCP(key);
+        if (key != null)
         {
-            key_.CloseAsync();
+            key.CloseAsync();
         }
         if (val_ != null)
         {
             val_.CloseAsync();
         }
-        Int32 itemCount = Remove_S0ClientTCP(key_);
+        Int32 itemCount = Remove_S0ClientTCP(key);
         Common._Trace("- S0 Client TcpTcp Count " + itemCount);
     }
     public void Disconnect_S0RobotTCP(IChannel key)
     {
-        IChannel key_ = key;
         IChannel val_ = GetVal_S0RobotTCP(key);
-        if (key_ != null)
+        if (key != null)
         {
-            key_.CloseAsync();
+            key.CloseAsync();
         }
         if (val_ != null)
         {
             val_.CloseAsync();
         }
-        Int32 itemCount = Remove_S0RobotTCP(key_);
+        Int32 itemCount = Remove_S0RobotTCP(key);
         Common._Trace("- S0 Robot TcpTcp Count " + itemCount);
     }
     /// <summary>
@@ -1236,11 +1230,10 @@ public class AdapterSvrMgr : AdapterServiceObject
     /// </summary>
     public void Disconnect_S0RobotUDP_Wifi(EndPoint key)
     {
-        EndPoint key_ = key;
         IChannel val_ = GetVal_S0RobotUDP_Wifi(key);
-        if (key_ != null)
+        if (key != null)
         {
-            Remove_S0RobotUDP_Wifi(key_);
+            Remove_S0RobotUDP_Wifi(key);
         }
         if (val_ != null)
         {
@@ -1251,11 +1244,10 @@ public class AdapterSvrMgr : AdapterServiceObject
     }
     public void Disconnect_S0RobotUDP_Video(EndPoint key)
     {
-        EndPoint key_ = key;
         IChannel val_ = GetVal_S0RobotUDP_Video(key);
-        if (key_ != null)
+        if (key != null)
         {
-            Remove_S0RobotUDP_Video(key_);
+            Remove_S0RobotUDP_Video(key);
         }
         if (val_ != null)
         {
@@ -1266,11 +1258,10 @@ public class AdapterSvrMgr : AdapterServiceObject
     }
     public void Disconnect_S0RobotUDP_Uwb(EndPoint key)
     {
-        EndPoint key_ = key;
         IChannel val_ = GetVal_S0RobotUDP_Uwb(key);
-        if (key_ != null)
+        if (key != null)
         {
-            Remove_S0RobotUDP_Uwb(key_);
+            Remove_S0RobotUDP_Uwb(key);
         }
         if (val_ != null)
         {

@@ -112,20 +112,17 @@ public class ProtoManager
 
     public static int GetPCHeaderLen()
     {
-        int nLen = Marshal.SizeOf(typeof(ProtoClientHeader));
-        return nLen;
+        return Marshal.SizeOf(typeof(ProtoClientHeader));
     }
 
     public static int GetV3HeaderLen()
     {
-        int nLen = Marshal.SizeOf(typeof(ProtoV3Header));
-        return nLen;
+        return Marshal.SizeOf(typeof(ProtoV3Header));
     }
 
     public static int GetV1HeaderLen()
     {
-        int nLen = Marshal.SizeOf(typeof(ProtoV1Header));
-        return nLen;
+        return Marshal.SizeOf(typeof(ProtoV1Header));
     }
 
     /// <summary>
@@ -168,11 +165,10 @@ public class ProtoManager
             throw new Exception("GetBitValueFromUInt16: Error");
         }
 
-        UInt16 a = srcValue;
         int remainBit = 16 - (bitIndex + bitLen);
         // Because "+" binds tighter than ">>", the right shift is by remainBit + bitIndex. For
         // example, 0xABCD with index 4 and length 8 gives remainBit 4, then 0xBCD0 >> 8 = 0xBC.
-        return Convert.ToUInt16((a << remainBit & 0xFFFF) >> remainBit + bitIndex);
+        return Convert.ToUInt16((srcValue << remainBit & 0xFFFF) >> remainBit + bitIndex);
     }
 
     public static void SetBitValueFromUInt16(ref UInt16 srcValue, UInt16 setValue, byte bitIndex, byte bitLen)
@@ -196,9 +192,8 @@ public class ProtoManager
             throw new Exception("GetBitValueFromUInt32: Error");
         }
 
-        UInt32 a = srcValue;
         int remainBit = 32 - (bitIndex + bitLen);
-        return Convert.ToUInt32((a << remainBit & uint.MaxValue) >> remainBit + bitIndex);
+        return Convert.ToUInt32((srcValue << remainBit & uint.MaxValue) >> remainBit + bitIndex);
     }
 
     public static void SetBitValueFromUInt32(ref UInt32 srcValue, UInt32 setValue, byte bitIndex, byte bitLen)

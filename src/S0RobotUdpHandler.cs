@@ -323,8 +323,7 @@ public class S0RobotUdpHandler : MyChannelHandlerAdapter
     }
     protected Translator DeployTranslator(Int64 uid, Byte robotId, Byte robotType, DatagramPacket packet, AddChannelDelegate addChannel)
     {
-        Translator translator = null;
-        translator = AdapterSvrMgr.Instance.getTranslator_From_UID(uid);
+        Translator translator = AdapterSvrMgr.Instance.getTranslator_From_UID(uid);
 
         if (translator == null)
         {

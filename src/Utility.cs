@@ -102,12 +102,11 @@ public class Utility
     /// </summary>
     public static UInt16 BitFromUInt16(UInt16 destInt,int startIndex, int length)
     {
-        UInt16 x = destInt;
         if (startIndex + length > 16)
         {
             return 0;
         }
         UInt16 remainByte = Convert.ToUInt16(16 - (startIndex + length));
-        return Convert.ToUInt16(((x << remainByte) & 0xFFFF) >> (remainByte + startIndex));
+        return Convert.ToUInt16(((destInt << remainByte) & 0xFFFF) >> (remainByte + startIndex));
     }
 }
